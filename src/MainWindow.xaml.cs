@@ -6,6 +6,7 @@
  * content grid, because they assign the fields that InitUI then adds. The Update* calls run last,
  * once every control they restyle exists and the tree is set as the window content.
  */
+using System;
 using System.Net.Http;
 using System.Windows;
 using System.Windows.Controls;
@@ -21,6 +22,56 @@ namespace StreamTunePro
 {
     public partial class MainWindow : Window
     {
+        /// <summary>
+        /// Loads the settings before InitUI, which reads hasCompletedOnboarding to choose the
+        /// wizard or the dashboard, then starts the tray icon, the hotkeys, the microphone meter,
+        /// the update check and the two-second OBS and trial refresh.
+        /// </summary>
+        public MainWindow()
+        {
+            Title = "StreamTune";
+            Width = 560;
+            Height = 780;
+            WindowStyle = WindowStyle.None;
+            AllowsTransparency = true;
+            Background = Brushes.Transparent;
+            WindowStartupLocation = WindowStartupLocation.CenterScreen;
+
+            LoadConfig();
+            InitUI();
+
+            trayIcon = new System.Windows.Forms.NotifyIcon { Icon = System.Drawing.SystemIcons.Application, Text = "StreamTune", Visible = false };
+            trayIcon.Click += (s, e) =>
+            {
+                Show();
+                WindowState = WindowState.Normal;
+                Activate();
+                trayIcon.Visible = false;
+            };
+
+            // The hotkeys named in the Noise Defense and Auto-Duck help badges.
+            KeyDown += (s, e) =>
+            {
+                if (Keyboard.Modifiers != (ModifierKeys.Control | ModifierKeys.Shift)) return;
+                if (e.Key == Key.S) ToggleNoiseMode();
+                else if (e.Key == Key.D) ToggleAutoDuckSwitch();
+            };
+
+            StartMicCapture();
+            CheckForUpdateAsync();
+
+            DispatcherTimer statusTimer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(2) };
+            statusTimer.Tick += (s, e) =>
+            {
+                CheckObsConnectionContinuous();
+                UpdateTrialStatusBadge();
+            };
+            statusTimer.Start();
+            // The waiting overlay starts shown, so this first check hides it and sends the preset
+            // when OBS is already listening.
+            CheckObsConnectionContinuous();
+        }
+
         private void InitUI()
         {
             rootGrid = new Grid();
@@ -185,8 +236,7 @@ namespace StreamTunePro
 
             // Each Build* call assigns a field that is used below, such as mainDashboardLayout,
             // onboardingLayout and modalPurchaseOverlay, so these calls must come before the
-            // Children.Add lines. The help and feedback modals are built here but are not added to
-            // slabContent in this method.
+            // Children.Add lines.
             BuildDashboardView();
             BuildOnboardingView();
             BuildPurchaseModal();
@@ -209,12 +259,15 @@ namespace StreamTunePro
 
             BuildObsWaitingOverlay();
 
-            // Add order sets stacking: later children draw over earlier ones, so obsWaitingOverlay
-            // sits above the purchase overlay, which sits above both views.
+            // Add order sets stacking: later children draw over earlier ones, so the help and
+            // feedback modals sit above obsWaitingOverlay, which sits above the purchase overlay,
+            // which sits above both views.
             slabContent.Children.Add(mainDashboardLayout);
             slabContent.Children.Add(onboardingLayout);
             slabContent.Children.Add(modalPurchaseOverlay);
             slabContent.Children.Add(obsWaitingOverlay);
+            slabContent.Children.Add(modalHelpOverlay);
+            slabContent.Children.Add(modalFeedbackOverlay);
 
 
             Grid.SetRow(slabContent, 1);
