@@ -23,7 +23,7 @@ namespace StreamTunePro
                 Padding = new Thickness(24, 28, 24, 28),
                 BorderBrush = new SolidColorBrush(Color.FromRgb(51, 65, 85)),
                 BorderThickness = new Thickness(1.5),
-                Visibility = Visibility.Collapsed,
+                Visibility = Visibility.Visible,
                 Effect = new DropShadowEffect
                 {
                     BlurRadius = 30,
@@ -229,22 +229,27 @@ namespace StreamTunePro
             silenceStatusTxt.Text = " Recording room silence... Keep quiet!";
             silenceStatusTxt.Foreground = new SolidColorBrush(Color.FromRgb(56, 189, 248));
 
+            silenceFloorSeen = -60f;
             int ticks = 0;
             silenceCalibTimer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(100) };
             silenceCalibTimer.Tick += (s, e) =>
             {
                 ticks++;
-                if (ticks >= 20)
+                silenceProgressBar.Value = ticks * 100.0 / 30;
+                silenceTimerTxt.Text = $"{ticks / 10.0:0.0}s / 3.0s";
+                if (ticks >= 30)
                 {
                     silenceCalibTimer?.Stop();
                     isCalibratingSilence = false;
                     if (silenceStatusTxt != null)
                     {
-                        silenceStatusTxt.Text = " Silence Profile Recorded (-48.2 dB Floor)";
+                        silenceStatusTxt.Text = $" Silence Profile Recorded ({silenceFloorSeen:0.0} dB Floor)";
                         silenceStatusTxt.Foreground = new SolidColorBrush(Color.FromRgb(16, 185, 129));
                     }
-                    // Skip voice calibration
-                    SkipCalibrationToDashboard();
+                    btnStartSilence.IsEnabled = true;
+                    btnStartSilence.Opacity = 1;
+                    btnNextToVoice.IsEnabled = true;
+                    btnNextToVoice.Opacity = 1;
                 }
             };
             silenceCalibTimer.Start();
@@ -267,15 +272,21 @@ namespace StreamTunePro
             voiceCalibTimer.Tick += (s, e) =>
             {
                 ticks++;
-                if (ticks >= 20)
+                voiceProgressBar.Value = ticks * 100.0 / 50;
+                voiceTimerTxt.Text = $"{ticks / 10.0:0.0}s / 5.0s";
+                if (ticks >= 50)
                 {
                     voiceCalibTimer?.Stop();
                     isCalibratingVoice = false;
                     if (voiceStatusTxt != null)
                     {
-                        voiceStatusTxt.Text = " Voice Baseline Recorded (Peaking near -12.5 dB)";
+                        voiceStatusTxt.Text = $" Voice Baseline Recorded (Peaking near {voiceMaxPeakSeen:0.0} dB)";
                         voiceStatusTxt.Foreground = new SolidColorBrush(Color.FromRgb(16, 185, 129));
                     }
+                    btnStartVoice.IsEnabled = true;
+                    btnStartVoice.Opacity = 1;
+                    btnFinishCalib.IsEnabled = true;
+                    btnFinishCalib.Opacity = 1;
                 }
             };
             voiceCalibTimer.Start();
