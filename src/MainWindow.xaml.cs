@@ -30,8 +30,8 @@ namespace StreamTunePro
         public MainWindow()
         {
             Title = "StreamTune";
-            Width = 560;
-            Height = 780;
+            Width = 600;
+            Height = 740;
             WindowStyle = WindowStyle.None;
             AllowsTransparency = true;
             Background = Brushes.Transparent;
