@@ -149,12 +149,11 @@ namespace StreamTunePro
 
                         string mic = ResolveMicSource(stream);
                         string desktop = ResolveDesktopAudioSource(stream);
+                        string FilterRequest(string source, string filter) =>
+                            $"{{\"requestType\":\"{requestType}\",\"requestData\":{{\"sourceName\":\"{source}\",\"filterName\":\"{filter}\"{extraFields}}}}}";
                         List<string> requests = new List<string>();
-                        foreach (string filter in MicFilterNames)
-                        {
-                            requests.Add($"{{\"requestType\":\"{requestType}\",\"requestData\":{{\"sourceName\":\"{mic}\",\"filterName\":\"{filter}\"{extraFields}}}}}");
-                        }
-                        requests.Add($"{{\"requestType\":\"{requestType}\",\"requestData\":{{\"sourceName\":\"{desktop}\",\"filterName\":\"{DuckFilterName}\"{extraFields}}}}}");
+                        foreach (string filter in MicFilterNames) requests.Add(FilterRequest(mic, filter));
+                        requests.Add(FilterRequest(desktop, DuckFilterName));
 
                         SendWsFrame(stream, "{\"op\":8,\"d\":{\"requestId\":\"" + requestId + "\",\"haltOnFailure\":false,\"executionType\":0,\"requests\":[" +
                                             string.Join(",", requests) + "]}}");
