@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Windows;
 
 namespace StreamTunePro
@@ -8,6 +9,7 @@ namespace StreamTunePro
         [STAThread]
         public static void Main()
         {
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.InvariantCulture;
             new Application().Run(new MainWindow());
         }
     }
