@@ -16,6 +16,7 @@ using System.Windows.Media.Effects;
 using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
 using System.Windows.Interop;
+using System.Runtime.InteropServices;
 using System.Media;
 
 namespace StreamTunePro
@@ -49,12 +50,22 @@ namespace StreamTunePro
                 trayIcon.Visible = false;
             };
 
-            // The hotkeys named in the Noise Defense and Auto-Duck help badges.
-            KeyDown += (s, e) =>
+            // The hotkeys named in the Noise Defense and Auto-Duck help badges, registered
+            // system-wide (Ctrl = 0x2, Shift = 0x4) so they work while another program has the
+            // focus or the window sits in the tray. A combination another program already holds
+            // is not registered and does nothing. Hotkey ids: 1 = S, 2 = D.
+            SourceInitialized += (s, e) =>
             {
-                if (Keyboard.Modifiers != (ModifierKeys.Control | ModifierKeys.Shift)) return;
-                if (e.Key == Key.S) ToggleNoiseMode();
-                else if (e.Key == Key.D) ToggleAutoDuckSwitch();
+                IntPtr hwnd = new WindowInteropHelper(this).Handle;
+                RegisterHotKey(hwnd, 1, 0x2 | 0x4, (uint)KeyInterop.VirtualKeyFromKey(Key.S));
+                RegisterHotKey(hwnd, 2, 0x2 | 0x4, (uint)KeyInterop.VirtualKeyFromKey(Key.D));
+                HwndSource.FromHwnd(hwnd).AddHook((IntPtr h, int msg, IntPtr wParam, IntPtr lParam, ref bool handled) =>
+                {
+                    const int WM_HOTKEY = 0x0312;
+                    if (msg == WM_HOTKEY && wParam.ToInt32() == 1) ToggleNoiseMode();
+                    else if (msg == WM_HOTKEY && wParam.ToInt32() == 2) ToggleAutoDuckSwitch();
+                    return IntPtr.Zero;
+                });
             };
 
             StartMicCapture();
@@ -71,6 +82,9 @@ namespace StreamTunePro
             // when OBS is already listening.
             CheckObsConnectionContinuous();
         }
+
+        [DllImport("user32.dll")]
+        private static extern bool RegisterHotKey(IntPtr hWnd, int id, uint fsModifiers, uint vk);
 
         private void InitUI()
         {
