@@ -62,8 +62,11 @@ namespace StreamTunePro
                 HwndSource.FromHwnd(hwnd).AddHook((IntPtr h, int msg, IntPtr wParam, IntPtr lParam, ref bool handled) =>
                 {
                     const int WM_HOTKEY = 0x0312;
-                    if (msg == WM_HOTKEY && wParam.ToInt32() == 1) ToggleNoiseMode();
-                    else if (msg == WM_HOTKEY && wParam.ToInt32() == 2) ToggleAutoDuckSwitch();
+                    if (msg == WM_HOTKEY)
+                    {
+                        if (wParam.ToInt32() == 1) ToggleNoiseMode();
+                        else if (wParam.ToInt32() == 2) ToggleAutoDuckSwitch();
+                    }
                     return IntPtr.Zero;
                 });
             };
