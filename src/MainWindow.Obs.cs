@@ -6,6 +6,7 @@
  */
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
@@ -57,6 +58,20 @@ namespace StreamTunePro
         }
 
         /// <summary>
+        /// Reads the HTTP reply to the websocket upgrade up to its first empty line; the frames
+        /// follow it.
+        /// </summary>
+        private void ReadHttpReply(NetworkStream stream)
+        {
+            for (int matched = 0; matched < 4;)
+            {
+                int b = stream.ReadByte();
+                if (b < 0) throw new EndOfStreamException();
+                matched = b == "\r\n\r\n"[matched] ? matched + 1 : (b == '\r' ? 1 : 0);
+            }
+        }
+
+        /// <summary>
         /// Reads frames until the message with this op code arrives, and with this requestId where
         /// one is given, and returns its "d" object. OBS also sends events on the connection, and
         /// those frames are skipped.
@@ -101,12 +116,6 @@ namespace StreamTunePro
         /// </summary>
         private string ResolveSpecialInput(NetworkStream stream, string input, string fallback)
         {
-            // ApplyPresetToObs reads its replies without parsing them, so a reply or an event may
-            // be left unread or half read. What is waiting is dropped, so that the next read
-            // starts on a frame boundary.
-            byte[] leftover = new byte[8192];
-            while (stream.DataAvailable) stream.Read(leftover, 0, leftover.Length);
-
             string requestId = "special_" + input;
             SendWsFrame(stream, "{\"op\":6,\"d\":{\"requestType\":\"GetSpecialInputs\",\"requestId\":\"" + requestId + "\"}}");
             JsonNode response = ReadObsMessage(stream, 7, requestId);
@@ -136,13 +145,7 @@ namespace StreamTunePro
                                                                   "Sec-WebSocket-Key: dGhlIHNhbXBsZSBub25jZQ==\r\n" +
                                                                   "Sec-WebSocket-Version: 13\r\n\r\n");
                         stream.Write(handshake, 0, handshake.Length);
-                        // The HTTP reply ends at its first empty line; the frames follow it.
-                        for (int matched = 0; matched < 4;)
-                        {
-                            int b = stream.ReadByte();
-                            if (b < 0) return;
-                            matched = b == "\r\n\r\n"[matched] ? matched + 1 : (b == '\r' ? 1 : 0);
-                        }
+                        ReadHttpReply(stream);
                         ReadObsMessage(stream, 0, null);
                         SendWsFrame(stream, "{\"op\":1,\"d\":{\"rpcVersion\":1}}");
                         ReadObsMessage(stream, 2, null);

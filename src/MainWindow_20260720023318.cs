@@ -324,18 +324,15 @@ namespace StreamTunePro
                         byte[] handshakeBytes = Encoding.UTF8.GetBytes(handshake);
                         stream.Write(handshakeBytes, 0, handshakeBytes.Length);
 
-                        // Read HTTP response (up to 1024 bytes)
-                        byte[] respBuffer1 = new byte[1024];
-                        // The server's reply is read once into the buffer and discarded. Neither
-                        // the status line nor any header is checked, so the code moves on whatever
-                        // arrives.
-                        stream.Read(respBuffer1, 0, respBuffer1.Length);
+                        // Read HTTP response up to its empty line
+                        // The server's reply is discarded. Neither the status line nor any header
+                        // is checked, so the code moves on whatever arrives.
+                        ReadHttpReply(stream);
 
                         // Read OBS WebSocket 'Hello' message
-                        byte[] helloBuffer = new byte[2048];
-                        // The greeting is also read without being parsed, and nothing from it
-                        // feeds the Identify below, which carries only rpcVersion.
-                        stream.Read(helloBuffer, 0, helloBuffer.Length);
+                        // Nothing from the greeting feeds the Identify below, which carries only
+                        // rpcVersion.
+                        ReadObsMessage(stream, 0, null);
 
                         // Send 'Identify' message
                         string identify = "{\"op\":1,\"d\":{\"rpcVersion\":1}}";
@@ -344,9 +341,8 @@ namespace StreamTunePro
                         SendWsFrame(stream, identify);
 
                         // Read 'Identified' message
-                        byte[] idBuffer = new byte[2048];
                         // The identify reply is consumed and not inspected.
-                        stream.Read(idBuffer, 0, idBuffer.Length);
+                        ReadObsMessage(stream, 2, null);
 
                         // 2. Resolve Mic name
                         string mic = ResolveMicSource(stream);
@@ -367,10 +363,9 @@ namespace StreamTunePro
                         // before the apply batch overlays the preset.
                         SendWsFrame(stream, createBatch);
 
-                        byte[] cBuffer = new byte[4096];
-                        // The batch reply is read and discarded; the per-request results are not
-                        // examined.
-                        stream.Read(cBuffer, 0, cBuffer.Length);
+                        // The batch reply is waited for and discarded; the per-request results
+                        // are not examined.
+                        ReadObsMessage(stream, 9, "batch_init");
 
                         // 4. Sequential EQ Index positioning: Place Vocal EQ at index 3 (before Compressor) before updating EQ settings
                         string moveEqReq = "{\"op\":6,\"d\":{\"requestType\":\"SetSourceFilterIndex\",\"requestId\":\"idx_eq\",\"requestData\":{\"sourceName\":\"" + mic + "\",\"filterName\":\"2. Studio Vocal EQ\",\"filterIndex\":3}}}";
@@ -380,8 +375,7 @@ namespace StreamTunePro
                         // keeps the EQ just ahead of the compressor. Other filters already on the
                         // mic can shift those positions.
                         SendWsFrame(stream, moveEqReq);
-                        byte[] mvBuffer = new byte[2048];
-                        stream.Read(mvBuffer, 0, mvBuffer.Length);
+                        ReadObsMessage(stream, 7, "idx_eq");
 
                         // 5. Preset Multiple Configuration Profiles (Human Voice High-Fidelity)
                         double c_ratio = 3.0;
@@ -591,10 +585,8 @@ namespace StreamTunePro
                         // is written as 3.
                         SendWsFrame(stream, applyBatch);
 
-                        byte[] aBuffer = new byte[8192];
-                        // A larger buffer takes the reply to the eleven-request batch, which is
-                        // also discarded.
-                        stream.Read(aBuffer, 0, aBuffer.Length);
+                        // The reply to the eleven-request batch is also discarded.
+                        ReadObsMessage(stream, 9, "batch_apply");
 
                         // 6. Auto-Ducking Batch
                         string duckSource = ResolveDesktopAudioSource(stream);
@@ -647,9 +639,8 @@ namespace StreamTunePro
                                 "]}}";
                             SendWsFrame(stream, duckBatch);
 
-                            byte[] dBuffer = new byte[4096];
                             // The duck batch reply is consumed and not checked.
-                            stream.Read(dBuffer, 0, dBuffer.Length);
+                            ReadObsMessage(stream, 9, "batch_duck");
                         }
                         else
                         {
@@ -662,8 +653,7 @@ namespace StreamTunePro
                             // them. If the filter was never created, this request has nothing to
                             // disable, and its reply is discarded like the others.
                             SendWsFrame(stream, unduck);
-                            byte[] uBuffer = new byte[4096];
-                            stream.Read(uBuffer, 0, uBuffer.Length);
+                            ReadObsMessage(stream, 9, "batch_unduck");
                         }
                     }
                 }
