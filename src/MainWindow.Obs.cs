@@ -10,6 +10,7 @@ using System.IO;
 using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
+using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Windows;
 
@@ -112,14 +113,15 @@ namespace StreamTunePro
 
         /// <summary>
         /// Asks OBS (GetSpecialInputs) for the name of one of its special inputs, falling back to
-        /// OBS's own default name where it reports none.
+        /// OBS's own default name where it reports none. The name comes back escaped for a JSON
+        /// string, as every caller writes it into one.
         /// </summary>
         private string ResolveSpecialInput(NetworkStream stream, string input, string fallback)
         {
             string requestId = "special_" + input;
             SendWsFrame(stream, "{\"op\":6,\"d\":{\"requestType\":\"GetSpecialInputs\",\"requestId\":\"" + requestId + "\"}}");
             JsonNode response = ReadObsMessage(stream, 7, requestId);
-            return (string)response["responseData"]?[input] ?? fallback;
+            return JsonEncodedText.Encode((string)response["responseData"]?[input] ?? fallback).ToString();
         }
 
         /// <summary>
