@@ -429,9 +429,9 @@ namespace StreamTunePro
                         else if (noiseDefenseMode == 1) // Highway
                         {
                             // Highway enables the first suppression filter but switches its method
-                            // to speex at -28, so one filter name serves both methods. The eq_low
-                            // of -4.0 set here is replaced by every preset case, because the
-                            // switch runs after this block.
+                            // to speex at -28, so one filter name serves both methods. Every
+                            // preset case replaces the eq_low of -4.0 set here, so it is set
+                            // again after the switch.
                             rnnoise_on = true;
                             rnnoise_x2 = false;
                             noise_method = "speex";
@@ -559,6 +559,8 @@ namespace StreamTunePro
                                 if (modalCompStat != null) modalCompStat.Text = "+3.5dB Crisp Diction Leveler";
                                 break;
                         }
+                        // Highway's low cut (its "+ 75Hz") replaces the preset's low band.
+                        if (noiseDefenseMode == 1) eq_low = -4.0;
 
                         // For Highway this yields {"method":"speex","suppress_level":-28}; every
                         // other mode gets the plain rnnoise object. The doubled braces in
