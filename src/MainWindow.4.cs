@@ -15,10 +15,7 @@ using System.Windows.Media;
 using System.Windows.Media.Effects;
 using System.Windows.Input;
 using System.Windows.Shapes;
-using System.Net.WebSockets;
 using System.Net.Sockets;
-using System.Windows.Documents;
-using System.Net.Http;
 
 namespace StreamTunePro
 {

@@ -4,7 +4,6 @@
  * TcpClient stream that ApplyPresetToObs opens: client frames are masked (RFC 6455), server frames
  * are not.
  */
-using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net.Sockets;

@@ -8,29 +8,14 @@
  * arrays and label tables must already be allocated before this runs, because they are read and
  * written by index.
  */
-using System.Collections.Concurrent;
-using System.IO.Pipes;
-using System.Linq;
-using System.Net;
-using System.Net.Http;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using System.Windows.Input;
 using System.Windows.Shapes;
-using System.Windows.Media.Animation;
 using MediaColor = System.Windows.Media.Color;
-using WinForms = System.Windows.Forms;
-using WpfButton = System.Windows.Controls.Button;
-using WpfColor = System.Windows.Media.Color;
-using WpfColorConverter = System.Windows.Media.ColorConverter;
 using WpfGrid = System.Windows.Controls.Grid;
 using WpfHorizontalAlignment = System.Windows.HorizontalAlignment;
-using WpfKeyEventArgs = System.Windows.Input.KeyEventArgs;
-using WpfMouseButtonEventArgs = System.Windows.Input.MouseButtonEventArgs;
 using WpfOrientation = System.Windows.Controls.Orientation;
-using WpfScrollViewer = System.Windows.Controls.ScrollViewer;
-using WpfTextBox = System.Windows.Controls.TextBox;
 using WpfThickness = System.Windows.Thickness;
 
 namespace StreamTunePro

@@ -7,17 +7,14 @@
  * once every control they restyle exists and the tree is set as the window content.
  */
 using System;
-using System.Net.Http;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Effects;
-using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
 using System.Windows.Interop;
 using System.Runtime.InteropServices;
-using System.Media;
 
 namespace StreamTunePro
 {

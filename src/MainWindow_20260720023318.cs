@@ -8,16 +8,10 @@
  * of settings and enable flags built from the preset index, noiseDefenseMode and duckingLevel. A
  * last batch turns desktop-audio ducking on or off.
  */
-using System;
-using System.Net.Http;
 using System.Net.Sockets;
 using System.Text;
 using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Input;
 using System.Windows.Media;
-using System.Windows.Media.Effects;
-using System.Windows.Threading;
 
 namespace StreamTunePro
 {
