@@ -178,9 +178,8 @@ namespace StreamTunePro
 
         private void PerformObsRecheck()
         {
-            var rec = btnRecheckObs as Border;
             if (txtRecheckObs != null) txtRecheckObs.Text = " Checking...";
-            if (rec != null) rec.IsEnabled = false;
+            if (btnRecheckObs != null) btnRecheckObs.IsEnabled = false;
 
             DispatcherTimer timer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(400) };
             timer.Tick += (s, e) =>
@@ -212,7 +211,7 @@ namespace StreamTunePro
                 {
                     resetTimer.Stop();
                     if (txtRecheckObs != null) txtRecheckObs.Text = "Re-Check";
-                    if (rec != null) rec.IsEnabled = true;
+                    if (btnRecheckObs != null) btnRecheckObs.IsEnabled = true;
                 };
                 resetTimer.Start();
             };
