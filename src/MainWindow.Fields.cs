@@ -19,7 +19,7 @@ namespace StreamTunePro
     {
         // Window frame and views
         private Grid rootGrid;
-        private Grid slabContent;
+        private Grid contentGrid;
         private StackPanel mainDashboardLayout;
         private StackPanel onboardingLayout;
         private Border obsWaitingOverlay;

@@ -112,7 +112,7 @@ namespace StreamTunePro
             // The inner margin keeps content clear of the 28-unit rounded corners of rootPanel.
             Grid appPanel = new Grid { Margin = new Thickness(22, 20, 22, 20) };
             // Row 0 is the fixed 44-unit title bar; row 1 takes all remaining height for
-            // slabContent.
+            // contentGrid.
             appPanel.RowDefinitions.Add(new RowDefinition { Height = new GridLength(44) });
             appPanel.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
 
@@ -246,7 +246,7 @@ namespace StreamTunePro
 
             // Single-cell grid: every view and overlay added below overlaps the others, and
             // visibility decides what shows.
-            slabContent = new Grid { Margin = new Thickness(0, 8, 0, 0) };
+            contentGrid = new Grid { Margin = new Thickness(0, 8, 0, 0) };
 
             // Each Build* call assigns a field that is used below, such as mainDashboardLayout,
             // onboardingLayout and modalPurchaseOverlay, so these calls must come before the
@@ -276,16 +276,16 @@ namespace StreamTunePro
             // Add order sets stacking: later children draw over earlier ones, so the help and
             // feedback modals sit above obsWaitingOverlay, which sits above the purchase overlay,
             // which sits above both views.
-            slabContent.Children.Add(mainDashboardLayout);
-            slabContent.Children.Add(onboardingLayout);
-            slabContent.Children.Add(modalPurchaseOverlay);
-            slabContent.Children.Add(obsWaitingOverlay);
-            slabContent.Children.Add(modalHelpOverlay);
-            slabContent.Children.Add(modalFeedbackOverlay);
+            contentGrid.Children.Add(mainDashboardLayout);
+            contentGrid.Children.Add(onboardingLayout);
+            contentGrid.Children.Add(modalPurchaseOverlay);
+            contentGrid.Children.Add(obsWaitingOverlay);
+            contentGrid.Children.Add(modalHelpOverlay);
+            contentGrid.Children.Add(modalFeedbackOverlay);
 
 
-            Grid.SetRow(slabContent, 1);
-            appPanel.Children.Add(slabContent);
+            Grid.SetRow(contentGrid, 1);
+            appPanel.Children.Add(contentGrid);
             rootGrid.Children.Add(appPanel);
 
             // The tree is set as content before the Update* calls, which restyle controls created
