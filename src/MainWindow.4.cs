@@ -338,7 +338,7 @@ namespace StreamTunePro
         /// Returns the row and also hands back its right-aligned status TextBlock through
         /// statLabel, so the caller can change the status text later without searching the tree.
         /// </summary>
-        private UIElement CreateModalRow(string title, string status, out TextBlock statLabel)
+        private UIElement CreateFilterRow(string title, string status, out TextBlock statLabel)
         {
             Grid row = new Grid { Margin = new Thickness(0, 3, 0, 3) };
             StackPanel leftStack = new StackPanel { Orientation = Orientation.Horizontal };

@@ -55,11 +55,11 @@ namespace StreamTunePro
         private readonly Border[] duckSegmentBtns = new Border[4];
         private readonly TextBlock[] duckSegmentLabels = new TextBlock[4];
         private TextBlock duckStatusText;
-        private TextBlock modalNoiseStat;
-        private TextBlock modalEqStat;
-        private TextBlock modalCompStat;
-        private TextBlock modalGateStat;
-        private TextBlock modalDuckStat;
+        private TextBlock filterNoiseStat;
+        private TextBlock filterEqStat;
+        private TextBlock filterCompStat;
+        private TextBlock filterGateStat;
+        private TextBlock filterDuckStat;
 
         // Preset tables, in the order of ApplyPresetToObs's switch
         private readonly string[] presetNames = { "Deep Podcast", "Competitive FPS", "The Deep Focus", "The Deep Narrator", "The Clear Articulator" };

@@ -496,11 +496,11 @@ namespace StreamTunePro
             obsStack.Children.Add(obsHeaderGrid);
 
             // Flat vertical list of filter rows
-            obsStack.Children.Add(CreateModalRow("Noise Defense Engine", "Studio Gate Only (0% Tone Loss)", out modalNoiseStat));
-            obsStack.Children.Add(CreateModalRow("Studio Vocal EQ", "+8.0dB Chest Warmth (Full Body)", out modalEqStat));
-            obsStack.Children.Add(CreateModalRow("Broadcast Compressor", "+4.0dB Broadcast Glue (Rich)", out modalCompStat));
-            obsStack.Children.Add(CreateModalRow("Studio Noise Gate", "Soft Studio Gate (-32dB)", out modalGateStat));
-            obsStack.Children.Add(CreateModalRow("BGM Auto-Ducker", "Broadcast (-12dB Dip)", out modalDuckStat));
+            obsStack.Children.Add(CreateFilterRow("Noise Defense Engine", "Studio Gate Only (0% Tone Loss)", out filterNoiseStat));
+            obsStack.Children.Add(CreateFilterRow("Studio Vocal EQ", "+8.0dB Chest Warmth (Full Body)", out filterEqStat));
+            obsStack.Children.Add(CreateFilterRow("Broadcast Compressor", "+4.0dB Broadcast Glue (Rich)", out filterCompStat));
+            obsStack.Children.Add(CreateFilterRow("Studio Noise Gate", "Soft Studio Gate (-32dB)", out filterGateStat));
+            obsStack.Children.Add(CreateFilterRow("BGM Auto-Ducker", "Broadcast (-12dB Dip)", out filterDuckStat));
 
             obsCard.Child = obsStack;
             mainDashboardLayout.Children.Add(obsCard);

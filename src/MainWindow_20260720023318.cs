@@ -112,7 +112,7 @@ namespace StreamTunePro
                 }
             }
 
-            // Sets both the main status line and the modal summary, skipping whichever is null. A
+            // Sets both the main status line and the filter summary, skipping whichever is null. A
             // mode outside 0–2 matches no case and leaves the earlier text in place.
             switch (noiseDefenseMode)
             {
@@ -122,10 +122,10 @@ namespace StreamTunePro
                         noiseStatusText.Text = "Studio Gate • 0% Tone Loss";
                         noiseStatusText.Foreground = new SolidColorBrush(Color.FromRgb(52, 211, 153));
                     }
-                    if (modalNoiseStat != null)
+                    if (filterNoiseStat != null)
                     {
-                        modalNoiseStat.Text = "Studio Gate (0% Tone Loss)";
-                        modalNoiseStat.Foreground = new SolidColorBrush(Color.FromRgb(52, 211, 153));
+                        filterNoiseStat.Text = "Studio Gate (0% Tone Loss)";
+                        filterNoiseStat.Foreground = new SolidColorBrush(Color.FromRgb(52, 211, 153));
                     }
                     break;
                 case 1:
@@ -134,10 +134,10 @@ namespace StreamTunePro
                         noiseStatusText.Text = "Highway • Speex -28dB + 75Hz";
                         noiseStatusText.Foreground = new SolidColorBrush(Color.FromRgb(56, 189, 248));
                     }
-                    if (modalNoiseStat != null)
+                    if (filterNoiseStat != null)
                     {
-                        modalNoiseStat.Text = "Highway Speex -28dB (Active)";
-                        modalNoiseStat.Foreground = new SolidColorBrush(Color.FromRgb(56, 189, 248));
+                        filterNoiseStat.Text = "Highway Speex -28dB (Active)";
+                        filterNoiseStat.Foreground = new SolidColorBrush(Color.FromRgb(56, 189, 248));
                     }
                     break;
                 case 2:
@@ -146,10 +146,10 @@ namespace StreamTunePro
                         noiseStatusText.Text = "AI Deep Clean • RNNoise";
                         noiseStatusText.Foreground = new SolidColorBrush(Color.FromRgb(168, 85, 247));
                     }
-                    if (modalNoiseStat != null)
+                    if (filterNoiseStat != null)
                     {
-                        modalNoiseStat.Text = "AI RNNoise Neural (Active)";
-                        modalNoiseStat.Foreground = new SolidColorBrush(Color.FromRgb(168, 85, 247));
+                        filterNoiseStat.Text = "AI RNNoise Neural (Active)";
+                        filterNoiseStat.Foreground = new SolidColorBrush(Color.FromRgb(168, 85, 247));
                     }
                     break;
             }
@@ -234,10 +234,10 @@ namespace StreamTunePro
                         duckStatusText.Text = "Subtle • -6dB (Chat)";
                         duckStatusText.Foreground = new SolidColorBrush(Color.FromRgb(52, 211, 153));
                     }
-                    if (modalDuckStat != null)
+                    if (filterDuckStat != null)
                     {
-                        modalDuckStat.Text = "Subtle (-6dB Dip)";
-                        modalDuckStat.Foreground = new SolidColorBrush(Color.FromRgb(52, 211, 153));
+                        filterDuckStat.Text = "Subtle (-6dB Dip)";
+                        filterDuckStat.Foreground = new SolidColorBrush(Color.FromRgb(52, 211, 153));
                     }
                     break;
                 case 2:
@@ -246,10 +246,10 @@ namespace StreamTunePro
                         duckStatusText.Text = "Broadcast • -12dB (Game)";
                         duckStatusText.Foreground = new SolidColorBrush(Color.FromRgb(56, 189, 248));
                     }
-                    if (modalDuckStat != null)
+                    if (filterDuckStat != null)
                     {
-                        modalDuckStat.Text = "Broadcast (-12dB Dip)";
-                        modalDuckStat.Foreground = new SolidColorBrush(Color.FromRgb(56, 189, 248));
+                        filterDuckStat.Text = "Broadcast (-12dB Dip)";
+                        filterDuckStat.Foreground = new SolidColorBrush(Color.FromRgb(56, 189, 248));
                     }
                     break;
                 case 3:
@@ -258,10 +258,10 @@ namespace StreamTunePro
                         duckStatusText.Text = "Heavy • -18dB (Cinema)";
                         duckStatusText.Foreground = new SolidColorBrush(Color.FromRgb(168, 85, 247));
                     }
-                    if (modalDuckStat != null)
+                    if (filterDuckStat != null)
                     {
-                        modalDuckStat.Text = "Heavy (-18dB Deep Dip)";
-                        modalDuckStat.Foreground = new SolidColorBrush(Color.FromRgb(168, 85, 247));
+                        filterDuckStat.Text = "Heavy (-18dB Deep Dip)";
+                        filterDuckStat.Foreground = new SolidColorBrush(Color.FromRgb(168, 85, 247));
                     }
                     break;
                 default:
@@ -270,10 +270,10 @@ namespace StreamTunePro
                         duckStatusText.Text = "OFF • Normal Volume";
                         duckStatusText.Foreground = new SolidColorBrush(Color.FromRgb(148, 163, 184));
                     }
-                    if (modalDuckStat != null)
+                    if (filterDuckStat != null)
                     {
-                        modalDuckStat.Text = "Bypass (Full Volume)";
-                        modalDuckStat.Foreground = new SolidColorBrush(Color.FromRgb(148, 163, 184));
+                        filterDuckStat.Text = "Bypass (Full Volume)";
+                        filterDuckStat.Foreground = new SolidColorBrush(Color.FromRgb(148, 163, 184));
                     }
                     break;
             }
@@ -414,11 +414,11 @@ namespace StreamTunePro
                         {
                             // Studio turns both suppression filters off and leaves the gate to
                             // handle noise. noise_method stays "rnnoise", so the disabled filter
-                            // still receives rnnoise settings. The modal text is set again here
+                            // still receives rnnoise settings. The summary text is set again here
                             // without its color, which UpdateNoiseModeStyle handles.
                             rnnoise_on = false;
                             rnnoise_x2 = false;
-                            if (modalNoiseStat != null) modalNoiseStat.Text = "Studio Gate (0% Tone Loss)";
+                            if (filterNoiseStat != null) filterNoiseStat.Text = "Studio Gate (0% Tone Loss)";
                         }
                         else if (noiseDefenseMode == 1) // Highway
                         {
@@ -431,7 +431,7 @@ namespace StreamTunePro
                             noise_method = "speex";
                             speex_db = -28;
                             eq_low = -4.0;
-                            if (modalNoiseStat != null) modalNoiseStat.Text = "Highway Speex -28dB (Active)";
+                            if (filterNoiseStat != null) filterNoiseStat.Text = "Highway Speex -28dB (Active)";
                         }
                         else if (noiseDefenseMode == 2) // AI Neural
                         {
@@ -440,7 +440,7 @@ namespace StreamTunePro
                             rnnoise_on = true;
                             rnnoise_x2 = false;
                             noise_method = "rnnoise";
-                            if (modalNoiseStat != null) modalNoiseStat.Text = "AI RNNoise Neural (Active)";
+                            if (filterNoiseStat != null) filterNoiseStat.Text = "AI RNNoise Neural (Active)";
                         }
 
                         // Each case sets every compressor, gate, limiter and EQ value, so the
@@ -466,11 +466,11 @@ namespace StreamTunePro
                                 eq_low = 3.0;
                                 eq_mid = -1.5;
                                 eq_high = 3.5;
-                                // The modal summaries describe this case's EQ and compressor
+                                // The filter summaries describe this case's EQ and compressor
                                 // choices. They are set only here, so they change only when a call
                                 // gets past the connection steps above.
-                                if (modalEqStat != null) modalEqStat.Text = "+3.0dB Chest Warmth • -1.5dB Mud Notch";
-                                if (modalCompStat != null) modalCompStat.Text = "+4.5dB Broadcast Body (FM Radio)";
+                                if (filterEqStat != null) filterEqStat.Text = "+3.0dB Chest Warmth • -1.5dB Mud Notch";
+                                if (filterCompStat != null) filterCompStat.Text = "+4.5dB Broadcast Body (FM Radio)";
                                 break;
 
                             case 1: // Competitive FPS
@@ -489,8 +489,8 @@ namespace StreamTunePro
                                 eq_low = 1.5;
                                 eq_mid = -1.0;
                                 eq_high = 3.5;
-                                if (modalEqStat != null) modalEqStat.Text = "+1.5dB Punch Body • +3.5dB Razor Clarity";
-                                if (modalCompStat != null) modalCompStat.Text = "+4.0dB Game Leveler (Punchy & Full)";
+                                if (filterEqStat != null) filterEqStat.Text = "+1.5dB Punch Body • +3.5dB Razor Clarity";
+                                if (filterCompStat != null) filterCompStat.Text = "+4.0dB Game Leveler (Punchy & Full)";
                                 break;
 
                             case 2: // The Deep Focus
@@ -509,8 +509,8 @@ namespace StreamTunePro
                                 eq_low = 2.0;
                                 eq_mid = 0.0;
                                 eq_high = 2.0;
-                                if (modalEqStat != null) modalEqStat.Text = "+2.0dB Natural Body • +2.0dB Breath Air";
-                                if (modalCompStat != null) modalCompStat.Text = "+2.5dB Transparent Soft Glue";
+                                if (filterEqStat != null) filterEqStat.Text = "+2.0dB Natural Body • +2.0dB Breath Air";
+                                if (filterCompStat != null) filterCompStat.Text = "+2.5dB Transparent Soft Glue";
                                 break;
 
                             case 3: // The Deep Narrator
@@ -529,8 +529,8 @@ namespace StreamTunePro
                                 eq_low = 4.5;
                                 eq_mid = -2.0;
                                 eq_high = 3.5;
-                                if (modalEqStat != null) modalEqStat.Text = "+4.5dB Deep Thunder • +3.5dB Hollywood Air";
-                                if (modalCompStat != null) modalCompStat.Text = "+5.5dB Heavy Broadcast Punch";
+                                if (filterEqStat != null) filterEqStat.Text = "+4.5dB Deep Thunder • +3.5dB Hollywood Air";
+                                if (filterCompStat != null) filterCompStat.Text = "+5.5dB Heavy Broadcast Punch";
                                 break;
 
                             case 4: // The Clear Articulator
@@ -549,8 +549,8 @@ namespace StreamTunePro
                                 eq_low = 0.5;
                                 eq_mid = 0.0;
                                 eq_high = 4.0;
-                                if (modalEqStat != null) modalEqStat.Text = "+0.5dB Clean Body • +4.0dB Consonants";
-                                if (modalCompStat != null) modalCompStat.Text = "+3.5dB Crisp Diction Leveler";
+                                if (filterEqStat != null) filterEqStat.Text = "+0.5dB Clean Body • +4.0dB Consonants";
+                                if (filterCompStat != null) filterCompStat.Text = "+3.5dB Crisp Diction Leveler";
                                 break;
                         }
                         // Highway's low cut (its "+ 75Hz") replaces the preset's low band.
