@@ -559,11 +559,11 @@ namespace StreamTunePro
                         // For Highway this yields {"method":"speex","suppress_level":-28}; every
                         // other mode gets the plain rnnoise object. The doubled braces in
                         // interpolated strings are literal JSON braces.
-                        string speexSettings = (noise_method == "speex") ? $"{{\"method\":\"speex\",\"suppress_level\":{speex_db}}}" : "{\"method\":\"rnnoise\"}";
+                        string noiseSettings = (noise_method == "speex") ? $"{{\"method\":\"speex\",\"suppress_level\":{speex_db}}}" : "{\"method\":\"rnnoise\"}";
 
                         // Batch Request 2: Apply settings and toggle filter enablement
                         string applyBatch = "{\"op\":8,\"d\":{\"requestId\":\"batch_apply\",\"haltOnFailure\":false,\"executionType\":0,\"requests\":[" +
-                            $"{{\"requestType\":\"SetSourceFilterSettings\",\"requestData\":{{\"sourceName\":\"{mic}\",\"filterName\":\"0. AI Noise Suppression (RNNoise)\",\"filterSettings\":{speexSettings},\"overlay\":true}}}}," +
+                            $"{{\"requestType\":\"SetSourceFilterSettings\",\"requestData\":{{\"sourceName\":\"{mic}\",\"filterName\":\"0. AI Noise Suppression (RNNoise)\",\"filterSettings\":{noiseSettings},\"overlay\":true}}}}," +
                             $"{{\"requestType\":\"SetSourceFilterSettings\",\"requestData\":{{\"sourceName\":\"{mic}\",\"filterName\":\"2. Studio Vocal EQ\",\"filterSettings\":{{\"low\":{eq_low},\"mid\":{eq_mid},\"high\":{eq_high}}},\"overlay\":true}}}}," +
                             $"{{\"requestType\":\"SetSourceFilterSettings\",\"requestData\":{{\"sourceName\":\"{mic}\",\"filterName\":\"3. Broadcast Compressor\",\"filterSettings\":{{\"ratio\":{c_ratio},\"threshold\":{c_thr},\"output_gain\":{c_out},\"attack_time\":{c_atk},\"release_time\":{c_rel}}},\"overlay\":true}}}}," +
                             $"{{\"requestType\":\"SetSourceFilterSettings\",\"requestData\":{{\"sourceName\":\"{mic}\",\"filterName\":\"1. Studio Noise Gate\",\"filterSettings\":{{\"open_threshold\":{g_open},\"close_threshold\":{g_close},\"attack_time\":{g_atk},\"hold_time\":{g_hold},\"release_time\":{g_rel}}},\"overlay\":true}}}}," +
