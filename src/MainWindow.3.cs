@@ -158,7 +158,7 @@ namespace StreamTunePro
         }
 
         // --------------------------------------------------------------------
-        // Complete Setup Skip Button Integration (Wizard)
+        // Onboarding wizard: skip, OBS re-check and the two measurements
         // --------------------------------------------------------------------
         private void SkipCalibrationToDashboard()
         {
@@ -292,7 +292,7 @@ namespace StreamTunePro
         }
 
         // --------------------------------------------------------------------
-        // Purchase & Help Modals (Unified inside window)
+        // Purchase & Help Modals
         // --------------------------------------------------------------------
         private void BuildPurchaseModal()
         {

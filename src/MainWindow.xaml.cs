@@ -96,7 +96,7 @@ namespace StreamTunePro
 
             // The 10-unit margin keeps the border inside the root grid, leaving room around it
             // where the shadow can render.
-            Border            rootPanel = new Border
+            Border rootPanel = new Border
             {
                 Background = new SolidColorBrush(Color.FromRgb(11, 15, 25)),
                 CornerRadius = new CornerRadius(28),
