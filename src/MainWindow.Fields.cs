@@ -1,8 +1,8 @@
 /*
  * The window's shared state: the controls that the Build* methods store, the parallel tile arrays
  * and preset tables they index, the tuning selections, and the settings kept in one JSON file.
- * The selections start as the texts built in MainWindow.Dashboard.cs describe them: tuning on, the first
- * preset, the Gate noise mode and the -12dB ducking level.
+ * The selections start as the texts built in MainWindow.Dashboard.cs describe them: tuning on,
+ * the first preset, the Gate noise mode and the -12dB ducking level.
  */
 using System;
 using System.IO;
