@@ -287,7 +287,7 @@ namespace StreamTunePro
             {
                 Height = 38,
                 CornerRadius = new CornerRadius(10),
-                Background = isPrimary ? (Brush)new LinearGradientBrush(Color.FromRgb(14, 165, 233), Color.FromRgb(2, 132, 199), 45) : new SolidColorBrush(Color.FromRgb(15, 23, 42)),
+                Background = isPrimary ? new LinearGradientBrush(Color.FromRgb(14, 165, 233), Color.FromRgb(2, 132, 199), 45) : new SolidColorBrush(Color.FromRgb(15, 23, 42)),
                 BorderBrush = isPrimary ? new SolidColorBrush(Color.FromRgb(56, 189, 248)) : new SolidColorBrush(Color.FromRgb(51, 65, 85)),
                 BorderThickness = new Thickness(1),
                 Cursor = Cursors.Hand
