@@ -446,11 +446,11 @@ namespace StreamTunePro
                         // Each case sets every compressor, gate, limiter and EQ value, so the
                         // result does not depend on which preset ran before. The gate's open and
                         // close thresholds always stay 6 dB apart. In presets 0, 2 and 3 both rise
-                        // by 4 dB in AI mode: Podcast Pro's -32/-38 becomes -28/-34. Presets 1 and
+                        // by 4 dB in AI mode: Deep Podcast's -32/-38 becomes -28/-34. Presets 1 and
                         // 4 use -26/-32 in every mode.
                         switch (index)
                         {
-                            case 0: // Podcast Pro
+                            case 0: // Deep Podcast
                                 c_ratio = 3.0;
                                 c_thr = -22.0;
                                 c_out = 4.5;
