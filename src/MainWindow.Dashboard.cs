@@ -359,7 +359,7 @@ namespace StreamTunePro
             // Label order sets the mode number: Gate is 0, Highway 1 and AI 2. The loop passes
             // that index straight to SetNoiseMode, so reordering the labels changes which mode
             // each segment selects.
-            string[] nSegmentLabels = { "Gate", "Highway", "AI" };
+            string[] noiseModeLabels = { "Gate", "Highway", "AI" };
             for (int i = 0; i < 3; i++) {
                 // Copied for the same loop-capture reason as the preset tiles, so each handler
                 // keeps its own mode number.
@@ -376,7 +376,7 @@ namespace StreamTunePro
                     BorderBrush = new SolidColorBrush(MediaColor.FromRgb(51, 65, 85))
                 };
                 var t = new TextBlock { 
-                    Text = nSegmentLabels[i], 
+                    Text = noiseModeLabels[i], 
                     FontSize = 8.5, 
                     FontWeight = FontWeights.Bold, 
                     Foreground = new SolidColorBrush(MediaColor.FromRgb(148, 163, 184)), 
